@@ -4,6 +4,7 @@ using System.Xml;
 using System.Diagnostics;
 using System.Configuration;
 using System.Runtime.InteropServices;
+using System.Threading.Tasks;
 using TortaTec.PEToolkit;
 using TortaTec.Xml.Documentation;
 using TestDriven.TestRunner.Framework;
@@ -224,10 +225,11 @@ namespace TestDriven.TestRunner.Runtimes
                 _process = Process.Start(startInfo);
 	
                 // Capture Trace and all others outputs
+                Task<string> outputTask = _process.StandardOutput.ReadToEndAsync();
                 string error = _process.StandardError.ReadToEnd();
-                // Both streams are read to the end before waiting. Reading stderr fully first can
-                // stall if the child fills the stdout pipe before it closes stderr.
-                string output = _process.StandardOutput.ReadToEnd();
+                // Both streams are read to the end before waiting. stdout is read alongside
+                // stderr, so a child that fills the stdout pipe before it closes stderr can't stall.
+                string output = outputTask.Result;
                 
                 Debug.WriteLine(output, "output");
                 Debug.WriteLine(error, "error");

@@ -1,6 +1,7 @@
 using System;
 using System.Xml;
 using System.Xml.XPath;
+using System.Text.RegularExpressions;
 
 namespace TortaTec.Xml.Documentation {
   /// <summary>
@@ -97,9 +98,9 @@ namespace TortaTec.Xml.Documentation {
                 // Grab parameters
                 if (lastLeftBracket != -1 && lastRightBracket != -1){
                     string paramString = remainder.Substring(lastLeftBracket + 1, (lastRightBracket - lastLeftBracket) - 1);
-                    // Splitting on every comma also splits multidimensional array bounds like
-                    // "[0:,0:]" into separate entries.
-                    parameters = paramString.Split(',');
+                    // Split only at commas outside square brackets, so multidimensional array
+                    // bounds like "[0:,0:]" stay in one entry.
+                    parameters = Regex.Split(paramString, @",(?![^\[]*\])");
                 } else {
                     // There is no parameter list
                     lastLeftBracket = remainder.Length;
