@@ -72,9 +72,8 @@ namespace Tests
 
 		[Fact]
 		public void Is32Bit_TellsAnyCpuFromX86AndRefusesOtherFiles() {
-			string folder = Path.GetDirectoryName(new Uri(Assembly.CodeBase).LocalPath);
-			Assert.False(ImageUtilities.Is32Bit(Path.Combine(folder, "Tests.dll")));
-			Assert.True(ImageUtilities.Is32Bit(Path.Combine(folder, "Samples32.dll")));
+			Assert.False(ImageUtilities.Is32Bit(Path.Combine(RunnerTests.Folder, "Tests.dll")));
+			Assert.True(ImageUtilities.Is32Bit(Path.Combine(RunnerTests.Folder, "Samples32.dll")));
 
 			string text = Path.GetTempFileName();
 			File.WriteAllText(text, "no image");

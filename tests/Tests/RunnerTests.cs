@@ -15,7 +15,7 @@ namespace Tests
 	public class RunnerTests
 	{
 		// Where the build puts this assembly, the runners and the 32-bit samples
-		static readonly string Folder = Path.GetDirectoryName(new Uri(typeof(RunnerTests).Assembly.CodeBase).LocalPath);
+		internal static readonly string Folder = Path.GetDirectoryName(new Uri(typeof(RunnerTests).Assembly.CodeBase).LocalPath);
 		static readonly string TestAssembly = Path.Combine(Folder, "Tests.dll");
 
 		class Listener : ITestListener, ITraceListener
