@@ -34,6 +34,7 @@ namespace Tests
 				{"M:Tests.Members.Fill(System.Int32@,System.String[],System.Int32[0:,0:])", type.GetMethod("Fill")},
 				{"M:Tests.Members.System#IDisposable#Dispose", type.GetMethod("System.IDisposable.Dispose", BindingFlags.NonPublic | BindingFlags.Instance)},
 				{"M:Tests.Members.op_Implicit(System.Int32)~Tests.Members", type.GetMethod("op_Implicit")},
+				{"M:Tests.Members.Generic`1.Take(`0)", typeof(Members.Generic<>).GetMethod("Take")},
 			};
 
 			foreach (KeyValuePair<string, MemberInfo> member in members) {
@@ -49,12 +50,12 @@ namespace Tests
 		}
 
 		[Fact]
-		public void ParseXmlName_KeepsArrayBoundsInOneParameter() {
+		public void ParseXmlName_KeepsArrayBoundsAndGenericArgumentsInOneParameter() {
 			string typeName, memberName, returnType;
 			string[] parameters;
-			Parse("M:NS.T.M(System.Int32[0:,0:],System.String)", out typeName, out memberName, out parameters, out returnType);
+			Parse("M:NS.T.M(System.Int32[0:,0:],System.Collections.Generic.Dictionary{System.String,System.Int32[]},System.String)", out typeName, out memberName, out parameters, out returnType);
 
-			Assert.Equal(new[] {"System.Int32[0:,0:]", "System.String"}, parameters);
+			Assert.Equal(new[] {"System.Int32[0:,0:]", "System.Collections.Generic.Dictionary{System.String,System.Int32[]}", "System.String"}, parameters);
 		}
 
 		[Fact]

@@ -36,6 +36,8 @@ namespace Tests
 	{
 		public class Nested {}
 
+		public class Generic<T> { public void Take(T value) {} }
+
 		public int Field;
 
 		public event EventHandler Changed { add {} remove {} }

@@ -221,7 +221,8 @@ namespace TestDriven.TestRunner.Runtimes
                 // Don't show a console window
                 startInfo.CreateNoWindow = true;
 
-                // Start the process
+                // Start the process, releasing the one from the previous run
+                if (_process != null) _process.Dispose();
                 _process = Process.Start(startInfo);
 	
                 // Capture Trace and all others outputs
@@ -245,12 +246,11 @@ namespace TestDriven.TestRunner.Runtimes
     
                 // Build up a fake test summary
                 TestResultSummary tr = new TestResultSummary();
-                // Here pass or fail depends only on whether anything was written to stderr, while
-                // executed means a zero exit code; the two can disagree.
+                // Executed means a zero exit code; a pass also needs nothing written to stderr.
                 tr.Name = testPath;
                 tr.TestRunner = this.GetType().FullName;
                 tr.IsExecuted = (exitCode == 0);
-                if (error == null || error.Length == 0) {
+                if (exitCode == 0 && (error == null || error.Length == 0)) {
                     tr.IsSuccess = true;
                     tr.IsFailure = false;
                 }

@@ -175,7 +175,9 @@ namespace TortaTec.Xml.Documentation {
         /// <returns>A string</returns>
         private static string getTypeFullName(Type type){
             // Nested types become dot-separated, and by-ref parameter types end in '@' instead of
-            // '&'. Array types are built by recursing on the element type.
+            // '&'. Array types are built by recursing on the element type. A generic parameter has
+            // no FullName: it is named by its position, "`0" on a type and "``0" on a method.
+            if (type.IsGenericParameter) return (type.DeclaringMethod != null ? "``" : "`") + type.GenericParameterPosition;
             if(!type.IsArray) {
                 // We need to change the & into @, because that's what Microsoft do.
                 return type.FullName.Replace('+','.').Replace('&','@');

@@ -98,9 +98,10 @@ namespace TortaTec.Xml.Documentation {
                 // Grab parameters
                 if (lastLeftBracket != -1 && lastRightBracket != -1){
                     string paramString = remainder.Substring(lastLeftBracket + 1, (lastRightBracket - lastLeftBracket) - 1);
-                    // Split only at commas outside square brackets, so multidimensional array
-                    // bounds like "[0:,0:]" stay in one entry.
-                    parameters = Regex.Split(paramString, @",(?![^\[]*\])");
+                    // Split only at commas outside square brackets and braces, so multidimensional
+                    // array bounds like "[0:,0:]" and generic arguments like "{System.String,System.Int32}"
+                    // stay in one entry: the rest of the string after such a comma must be balanced.
+                    parameters = Regex.Split(paramString, @",(?=(?:[^\[\]{}]|(?<open>[\[{])|(?<-open>[\]}]))*(?(open)(?!))$)");
                 } else {
                     // There is no parameter list
                     lastLeftBracket = remainder.Length;
