@@ -111,8 +111,7 @@ namespace TestDriven.TestRunner.Runtimes
         // Convert relative paths to absolute ones, using the URL of the App.Config XmlNode
         private string toFullPath(string file){
             // An absolute file makes Path.Combine ignore the base directory.
-            string combined = Path.Combine(_baseDirectory, file);
-            return Path.GetFullPath(combined);
+            return Path.GetFullPath(Path.Combine(_baseDirectory, file));
         }
 
         #endregion
@@ -158,13 +157,13 @@ namespace TestDriven.TestRunner.Runtimes
                 startInfo.RedirectStandardError = true;
                 startInfo.RedirectStandardInput = true;
 
-                // If the user used runtimeCmd to specify a different command to
+                // If the user used runtimeCommand to specify a different command to
                 // run the console app with, then append the FileName and Arguments
                 // as parameters to that.
                 if (_runtimeCommand != null) {
 
                     // Escape quotes for $(EscapedArguments)
-                    string args = startInfo.Arguments + "";
+                    string args = startInfo.Arguments;
                     // Each quote becomes backslash-quote so the arguments can sit inside a quoted
                     // string in the template.
                     string escArgs = args.Replace("\"", "\\\"");
@@ -246,9 +245,9 @@ namespace TestDriven.TestRunner.Runtimes
     
                 // Build up a fake test summary
                 TestResultSummary tr = new TestResultSummary();
-                // Executed means a zero exit code; a pass also needs nothing written to stderr.
                 tr.Name = testPath;
                 tr.TestRunner = this.GetType().FullName;
+                // Executed means a zero exit code; a pass also needs nothing written to stderr.
                 tr.IsExecuted = (exitCode == 0);
                 if (exitCode == 0 && (error == null || error.Length == 0)) {
                     tr.IsSuccess = true;
