@@ -64,8 +64,7 @@ namespace TortaTec.Xml.Documentation {
             if (member is Type) {
                 // Types carry no member part; the whole identifier is the nested-type-flattened
                 // full name.
-                Type type = (Type)member;
-                return getTypeFullName(type);
+                return getTypeFullName((Type)member);
             }
             // Special case methods
             else if (member is MethodBase) {
@@ -110,8 +109,7 @@ namespace TortaTec.Xml.Documentation {
             // Normal members
             else {
                 // Fields and events have no parameter list, so the name ends at the member name.
-                string fullName = getTypeFullName(member.ReflectedType) + "." + getMemberName(member);
-                return fullName;
+                return getTypeFullName(member.ReflectedType) + "." + getMemberName(member);
             }
 		
         }
@@ -308,8 +306,7 @@ namespace TortaTec.Xml.Documentation {
             }
             // Pull back all members for the Type so we do an exact search
             // This is because we can't guarantee that the the memberName is correct.
-            MemberInfo[] memberInfos = declaringType.GetMembers(actualBindingFlags);
-            return memberInfos;
+            return declaringType.GetMembers(actualBindingFlags);
         }
 
         /// <summary>
